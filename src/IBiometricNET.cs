@@ -88,10 +88,9 @@ namespace BiometricNET
 
      /// <summary>
      /// Declared here rather than in NativeMethod. With no CallingConvention given, this uses the
-     /// platform default (StdCall on Windows). The return value marshals as a 4-byte BOOL because
-     /// no MarshalAs is set.
+     /// platform default (StdCall on Windows). The return value is a one-byte bool, as in NativeMethod.
      /// </summary>
-     [DllImport("BiometricLIB.dll", EntryPoint="SetDialog")]
+     [DllImport("BiometricLIB.dll", EntryPoint="SetDialog")][return: MarshalAs(UnmanagedType.I1)]
      public static extern bool orgSetDialog( ref P_CBM_DlgItem pDlgItem);
 
      /// <summary>
@@ -103,7 +102,7 @@ namespace BiometricNET
 	    return orgSetDialog(ref pDlgItem);
      }
 
-     [DllImport("BiometricLIB.dll", EntryPoint="SetProperty")]
+     [DllImport("BiometricLIB.dll", EntryPoint="SetProperty")][return: MarshalAs(UnmanagedType.I1)]
      public static extern bool orgSetProperty(ref CBM_Properties pCBMProperties);
 
      public bool SetProperty(ref CBM_Properties pCBMProperties)

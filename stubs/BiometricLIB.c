@@ -257,7 +257,7 @@ bool Disconnect(void)
     return ok();
 }
 
-int32_t SetDialog(const P_CBM_DlgItem *pDlgItem)
+bool SetDialog(const P_CBM_DlgItem *pDlgItem)
 {
     if (!checkConnected())
         return false;
@@ -266,7 +266,7 @@ int32_t SetDialog(const P_CBM_DlgItem *pDlgItem)
     return ok();
 }
 
-int32_t SetProperty(const CBM_Properties *pCBMProperties)
+bool SetProperty(const CBM_Properties *pCBMProperties)
 {
     if (!checkConnected())
         return false;
