@@ -124,17 +124,17 @@ namespace BiometricNET
 	    return NativeMethod.MorphoVerify(pLThumbBuffer, dwLThumbBufferLen, pRThumbBuffer, dwRThumbBufferLen);
      }
      /// <summary>
-     /// Despite the name strPath, this is a byte buffer the native side writes into. dwThumbLen is
+     /// pImage is a byte buffer the native side writes the image into. dwThumbLen is
      /// passed by reference so the library can report a length through it.
      /// </summary>
-     public bool CBM_MorphoGetRawImage(byte[] strPath, ref int dwThumbLen)
+     public bool CBM_MorphoGetRawImage(byte[] pImage, ref int dwThumbLen)
      {
-	    return NativeMethod.MorphoGetRawImage(strPath, ref dwThumbLen);
+	    return NativeMethod.MorphoGetRawImage(pImage, ref dwThumbLen);
 
      }
-     public bool CBM_MorphoGetBMPImage(byte[] strPath, ref int dwThumbLen)
+     public bool CBM_MorphoGetBMPImage(byte[] pImage, ref int dwThumbLen)
      {
-	    return NativeMethod.MorphoGetBMPImage(strPath, ref dwThumbLen);
+	    return NativeMethod.MorphoGetBMPImage(pImage, ref dwThumbLen);
 
      }
      /// <summary>

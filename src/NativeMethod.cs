@@ -92,11 +92,11 @@ namespace BiometricNET
                     [MarshalAs(UnmanagedType.U4)] int dwRThumbBufferLen);
 	   [DllImport("BiometricLIB.dll",
 	    EntryPoint="MorphoGetRawImage",
-	    CallingConvention=CallingConvention.StdCall)][return: MarshalAs(UnmanagedType.I1)]public static extern bool MorphoGetRawImage(byte[] strPath, 
+	    CallingConvention=CallingConvention.StdCall)][return: MarshalAs(UnmanagedType.I1)]public static extern bool MorphoGetRawImage(byte[] pImage, 
                    [MarshalAs(UnmanagedType.U4)] ref int dwThumbLen);
 	   [DllImport("BiometricLIB.dll",
 	    EntryPoint="MorphoGetBMPImage",
-	    CallingConvention=CallingConvention.StdCall)][return: MarshalAs(UnmanagedType.I1)]public static extern bool MorphoGetBMPImage(byte[] strPath, 
+	    CallingConvention=CallingConvention.StdCall)][return: MarshalAs(UnmanagedType.I1)]public static extern bool MorphoGetBMPImage(byte[] pImage, 
 			       [MarshalAs(UnmanagedType.U4)] ref int dwThumbLen);
 	   /// <summary>
 	   /// No CallingConvention is given here, so this uses the platform default (StdCall on

@@ -292,17 +292,17 @@ bool MorphoVerify(const unsigned char *pLThumbBuffer, uint32_t dwLThumbBufferLen
     return match(&t, &left) || match(&t, &right) ? ok() : fail(ERR_NO_MATCH, "The thumb matches no template");
 }
 
-bool MorphoGetRawImage(unsigned char *strPath, uint32_t *dwThumbLen)
+bool MorphoGetRawImage(unsigned char *pImage, uint32_t *dwThumbLen)
 {
     if (!checkConnected())
         return false;
     if (!image)
         return fail(ERR_NO_IMAGE, "No thumb has been captured");
-    return fill(strPath, dwThumbLen, image, imageWidth * imageHeight);
+    return fill(pImage, dwThumbLen, image, imageWidth * imageHeight);
 }
 
 /* The last capture as an 8-bit grayscale BMP file: headers, palette, then rows bottom-up. */
-bool MorphoGetBMPImage(unsigned char *strPath, uint32_t *dwThumbLen)
+bool MorphoGetBMPImage(unsigned char *pImage, uint32_t *dwThumbLen)
 {
     if (!checkConnected())
         return false;
@@ -325,7 +325,7 @@ bool MorphoGetBMPImage(unsigned char *strPath, uint32_t *dwThumbLen)
         memset(bmp + 54 + 4 * i, i, 3);
     for (uint32_t y = 0; y < imageHeight; y++)
         memcpy(bmp + offset + (imageHeight - 1 - y) * stride, image + y * imageWidth, imageWidth);
-    bool filled = fill(strPath, dwThumbLen, bmp, size);
+    bool filled = fill(pImage, dwThumbLen, bmp, size);
     free(bmp);
     return filled;
 }
